@@ -84,7 +84,7 @@ namespace FENVOLOR.Effects
 
             // Position 0 gives alpha 255 (black), 1 gives 0, and 0.5 gives about 127. The quad is
             // a fixed 1280x720.
-            spriteBatch.Draw(black, new Rectangle(0, 0, 1280, 720), new Color(0, 0, 0, (byte)MathHelper.Lerp(255, 0, fadeIn.TransitionPosition)));
+            spriteBatch.Draw(black, new Rectangle(0, 0, 1280, 720), new Color(0, 0, 0, (int)(byte)MathHelper.Lerp(255, 0, fadeIn.TransitionPosition)));
 
             spriteBatch.End();
         }
