@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace Comedy_Night
 {
-    public enum AnimCurve { Linear, Spline, Smooth };
     /// <summary>
     /// Organizes the main properties of an animation.
     /// </summary>

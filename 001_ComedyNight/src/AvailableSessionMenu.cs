@@ -17,9 +17,9 @@ namespace Comedy_Night
     {
         Texture2D white;
         SpriteFont font;
-        public Button createSession = new Button(Button.ButtonType.Y, "Create Session");
-        Button joinSession = new Button(Button.ButtonType.A, "Join Session");
-        Button refreshSession = new Button(Button.ButtonType.X, "Refresh Session");
+        public FENVOLOR.MessageBoxes.Button createSession = new FENVOLOR.MessageBoxes.Button(FENVOLOR.MessageBoxes.Button.ButtonType.Y, "Create Session");
+        FENVOLOR.MessageBoxes.Button joinSession = new FENVOLOR.MessageBoxes.Button(FENVOLOR.MessageBoxes.Button.ButtonType.A, "Join Session");
+        FENVOLOR.MessageBoxes.Button refreshSession = new FENVOLOR.MessageBoxes.Button(FENVOLOR.MessageBoxes.Button.ButtonType.X, "Refresh Session");
         float elapsedAlphaTime = 0;
         bool fadeIn;
         public bool isEnabled;
@@ -51,9 +51,9 @@ namespace Comedy_Night
             refreshSession.lightColor = Color.White;
             refreshSession.ButtonOffset = new Vector2(0, 2);
 
-            createSession.ClickEnd += new Button.FiredEvent(createSession_ClickEnd);
-            joinSession.ClickEnd += new Button.FiredEvent(joinSession_ClickEnd);
-            refreshSession.ClickEnd += new Button.FiredEvent(refreshSession_ClickEnd);
+            createSession.ClickEnd += new FENVOLOR.MessageBoxes.Button.FiredEvent(createSession_ClickEnd);
+            joinSession.ClickEnd += new FENVOLOR.MessageBoxes.Button.FiredEvent(joinSession_ClickEnd);
+            refreshSession.ClickEnd += new FENVOLOR.MessageBoxes.Button.FiredEvent(refreshSession_ClickEnd);
         }
 
         /// <summary>
@@ -68,11 +68,13 @@ namespace Comedy_Night
         void joinSession_ClickEnd(object sender, Microsoft.Xna.Framework.PlayerIndex playerIndex)
         {
             isEnabled = false;
+            Main.Live.JoinSession(Main.Live.AvailableSessions[0]);
         }
 
         void createSession_ClickEnd(object sender, Microsoft.Xna.Framework.PlayerIndex playerIndex)
         {
             isEnabled = false;
+            Main.Live.CreateSession();
         }
 
         public void Update(GameTime gameTime)
@@ -122,8 +124,8 @@ namespace Comedy_Night
                         }
                         else
                         {
-                             Main.MessageBoxManager.AddMessageBox(new MessageBox("Trial Mode", "You can only create new sessions in the full version",
-                                MessageBoxButtons.Ok, new Color(78, 146, 224)));
+                             Main.MessageBoxManager.AddMessageBox(new FENVOLOR.MessageBoxes.MessageBox("Trial Mode", "You can only create new sessions in the full version",
+                                MessageBoxButtons.OK, new Color(78, 146, 224)));
                         }
                     }
                 }
@@ -145,8 +147,8 @@ namespace Comedy_Night
                             }
                             else
                             {
-                                Main.MessageBoxManager.AddMessageBox(new MessageBox("Trial Mode", "You can only search for LIVE sessions in the full version",
-                                   MessageBoxButtons.Ok, new Color(78, 146, 224)));
+                                Main.MessageBoxManager.AddMessageBox(new FENVOLOR.MessageBoxes.MessageBox("Trial Mode", "You can only search for LIVE sessions in the full version",
+                                   MessageBoxButtons.OK, new Color(78, 146, 224)));
                             }
                         }
                     }

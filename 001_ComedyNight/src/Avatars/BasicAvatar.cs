@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.GamerServices;
 using FENVOLOR.Helpers;
-using Comedy_Night.Tools;
 
 namespace Comedy_Night.Avatars
 {

@@ -1,5 +1,4 @@
 using Microsoft.Xna.Framework;
-using FENVOLOR.Components;
 
 namespace Comedy_Night.Components
 {

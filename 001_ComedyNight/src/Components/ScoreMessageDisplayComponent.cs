@@ -103,7 +103,7 @@ namespace Comedy_Night.Components
         protected override void LoadContent()
         {
             this.spriteBatch = new SpriteBatch(GraphicsDevice);
-            font = Game.Content.Load<SpriteFont>(@"Fonts\ArialBlackMedium");
+            font = Game.Content.Load<SpriteFont>(@"Fonts/ArialBlackMedium");
         }
 
         /// <summary>
