@@ -53,7 +53,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         /// </summary>
         public static IAsyncResult BeginGetFromGamer(Gamer gamer, AsyncCallback callback, object state)
         {
-            IAsyncResult result = new CompletedAsyncResult(state, gamer.Avatar);
+            IAsyncResult result = new ServiceAsyncResult(state, gamer.Avatar);
             if (callback != null)
                 callback(result);
             return result;
@@ -61,7 +61,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public static AvatarDescription EndGetFromGamer(IAsyncResult result)
         {
-            return (AvatarDescription)((CompletedAsyncResult)result).Value;
+            return (AvatarDescription)((ServiceAsyncResult)result).Value;
         }
     }
 }

@@ -58,7 +58,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         {
             Console.WriteLine("Guide: message box for " + player + " [" + icon + "] " + title + ": " + text
                 + " (" + string.Join(", ", buttons) + ")");
-            return new CompletedAsyncResult(state, null);
+            return new ServiceAsyncResult(state, null);
         }
     }
 }

@@ -1,15 +1,24 @@
-// Stand-in helper for the GamerServices Begin*/End* calls (Xbox LIVE services, not available here): a result that is complete at once.
+// Stand-in helper for the GamerServices and Net Begin*/End* calls (Xbox LIVE services, not available here):
+// the work is done at once, and the result reads complete once the service's latency has passed (none for profiles).
 using System;
 using System.Threading;
 
 namespace Microsoft.Xna.Framework.GamerServices
 {
-    internal class CompletedAsyncResult : IAsyncResult
+    internal class ServiceAsyncResult : IAsyncResult
     {
-        internal CompletedAsyncResult(object asyncState, object value)
+        readonly DateTime readyAt;
+
+        internal ServiceAsyncResult(object asyncState, object value)
+            : this(asyncState, value, TimeSpan.Zero)
+        {
+        }
+
+        internal ServiceAsyncResult(object asyncState, object value, TimeSpan latency)
         {
             AsyncState = asyncState;
             Value = value;
+            readyAt = DateTime.UtcNow + latency;
         }
 
         /// <summary>
@@ -21,17 +30,17 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public WaitHandle AsyncWaitHandle
         {
-            get { return new ManualResetEvent(true); }
+            get { return new ManualResetEvent(IsCompleted); }
         }
 
         public bool CompletedSynchronously
         {
-            get { return true; }
+            get { return IsCompleted; }
         }
 
         public bool IsCompleted
         {
-            get { return true; }
+            get { return DateTime.UtcNow >= readyAt; }
         }
     }
 }

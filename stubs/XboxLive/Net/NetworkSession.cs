@@ -29,6 +29,12 @@ namespace Microsoft.Xna.Framework.Net
         static readonly List<Shared> open = new List<Shared>();
         static Shared invited;
 
+        /// <summary>
+        /// How long the service takes to answer a create, find or join; the game's session bar
+        /// relies on a search answering after its buttons' click has ended.
+        /// </summary>
+        internal static TimeSpan Latency = TimeSpan.FromSeconds(0.5);
+
         public static event EventHandler<InviteAcceptedEventArgs> InviteAccepted;
 
         public event EventHandler<GamerJoinedEventArgs> GamerJoined;
@@ -284,7 +290,7 @@ namespace Microsoft.Xna.Framework.Net
             {
                 value = e;
             }
-            CompletedAsyncResult result = new CompletedAsyncResult(asyncState, value);
+            ServiceAsyncResult result = new ServiceAsyncResult(asyncState, value, Latency);
             if (callback != null)
                 callback(result);
             return result;
@@ -292,7 +298,7 @@ namespace Microsoft.Xna.Framework.Net
 
         static T End<T>(IAsyncResult result)
         {
-            object value = ((CompletedAsyncResult)result).Value;
+            object value = ((ServiceAsyncResult)result).Value;
             if (value is Exception)
                 throw (Exception)value;
             return (T)value;
