@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Microsoft.Xna.Framework.Audio;
+using Comedy_Night;
+using Xunit;
+
+namespace ComedyNight.Tests
+{
+    [Collection("Game")]
+    public class ContentTests
+    {
+        readonly GameFixture game;
+
+        public ContentTests(GameFixture game)
+        {
+            this.game = game;
+        }
+
+        /// <summary>
+        /// The game's LoadContent has loaded every name the code gives; every asset shipped loads
+        /// with its own reader too.
+        /// </summary>
+        [Fact]
+        public void EveryAssetLoads()
+        {
+            string root = Path.Combine(AppContext.BaseDirectory, "Content");
+            string[] files = Directory.GetFiles(root, "*.xnb", SearchOption.AllDirectories);
+            Assert.True(files.Length > 50);
+
+            game.Do(() =>
+            {
+                foreach (string file in files)
+                {
+                    string name = Path.ChangeExtension(Path.GetRelativePath(root, file), null).Replace('\\', '/');
+                    Assert.NotNull(game.Game.Content.Load<object>(name));
+                }
+            });
+        }
+
+        [Fact]
+        public void MusicCuePlaysInTheMusicCategory()
+        {
+            SoundBank soundBank = (SoundBank)typeof(Main).GetField("soundBank", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game.Game);
+            Cue cue = null;
+
+            game.Do(() =>
+            {
+                Main.musicCategory.SetVolume(0.3f);
+                cue = soundBank.GetCue("Music");
+                cue.Play();
+            });
+            game.Frames(2);
+            Assert.True(cue.IsPlaying);
+
+            game.Do(() => Main.musicCategory.Stop(AudioStopOptions.Immediate));
+            game.Frames(2);
+            Assert.True(cue.IsStopped);
+            Assert.Equal("Music", Main.musicCategory.Name);
+        }
+    }
+}
