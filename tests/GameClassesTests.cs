@@ -14,8 +14,16 @@ using Xunit;
 namespace ComedyNight.Tests
 {
     // Issue 7: keyframe avatar animations, their blending, BasicModel with the light map.
+    [Collection("Game")]
     public class GameClassesTests
     {
+        readonly GameFixture fixture;
+
+        public GameClassesTests(GameFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
         static TimeSpan S(double seconds) => TimeSpan.FromSeconds(seconds);
 
         static readonly Matrix Move = Matrix.CreateTranslation(1, 2, 3);
@@ -108,15 +116,6 @@ namespace ComedyNight.Tests
             Assert.Equal(blend.Length, blend.CurrentPosition);
         }
 
-        class ModelGame : Game
-        {
-            public ModelGame()
-            {
-                new GraphicsDeviceManager(this);
-                Content.RootDirectory = "Content";
-            }
-        }
-
         static Color Texel(Texture2D texture, int x = 0, int y = 0)
         {
             Color[] texel = new Color[1];
@@ -127,18 +126,20 @@ namespace ComedyNight.Tests
         [Fact]
         public void BasicModelDrawsWithTheLightMapEffectAndTheMaterialsParameters()
         {
-            using (ModelGame game = new ModelGame())
+            // On the running game's thread and device (MonoGame allows one GL thread), with a
+            // content manager of its own so the game's models stay untouched.
+            fixture.Do(() =>
             {
-                game.RunOneFrame();
-                GraphicsDevice device = game.GraphicsDevice;
+                GraphicsDevice device = fixture.Game.GraphicsDevice;
+                ContentManager content = new ContentManager(fixture.Game.Services, "Content");
                 BasicModel plane = new BasicModel("ShadowPlane");
-                plane.LoadContent(game.Content);
-                Model model = game.Content.Load<Model>("ShadowPlane");
+                plane.LoadContent(content);
+                Model model = content.Load<Model>("ShadowPlane");
                 ModelMeshPart part = model.Meshes[0].MeshParts[0];
                 Texture2D texture = ((BasicEffect)part.Effect).Texture;
                 Texture2D lightMap = new Texture2D(device, 1, 1);
                 lightMap.SetData(new[] { new Color(255, 128, 64) });
-                Effect dualTexture = game.Content.Load<Effect>("Effects/DualTexture");
+                Effect dualTexture = content.Load<Effect>("Effects/DualTexture");
                 plane.SetModelEffect(dualTexture, true);
                 plane.Material = new DualTextureMaterial(lightMap);
                 plane.Position = new Vector3(5, 0, 0);
@@ -158,6 +159,7 @@ namespace ComedyNight.Tests
                 device.RasterizerState = RasterizerState.CullNone;
                 plane.Draw(camera);
                 device.SetRenderTarget(null);
+                device.RasterizerState = RasterizerState.CullCounterClockwise;
 
                 Effect drawn = part.Effect;
                 Assert.NotSame(dualTexture, drawn);
@@ -169,7 +171,8 @@ namespace ComedyNight.Tests
                 // The middle pixel is the model's texture times the light map.
                 Vector3 expected = Texel(texture).ToVector3() * Texel(lightMap).ToVector3();
                 Assert.InRange(Vector3.Distance(expected, Texel(target, 16, 16).ToVector3()), 0, 0.02f);
-            }
+                content.Unload();
+            });
         }
     }
 }
