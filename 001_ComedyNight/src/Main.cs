@@ -236,11 +236,8 @@ namespace Comedy_Night
                     // the left performer's face.
                     if (Guide.IsTrialMode)
                     {
-                        if (Live.isPerformer)
-                        {
-                            Live.leftAvatar.isHumanControlled = true;
-                        }
-                        else
+                        Live.leftAvatar.isHumanControlled = Live.isPerformer;
+                        if (!Live.isPerformer)
                         {
                             Live.leftAvatar.LoadRandomAvatar();
                             Live.leftAvatar.isVisible = true;
