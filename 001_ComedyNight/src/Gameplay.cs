@@ -147,7 +147,7 @@ namespace Comedy_Night
                 sfxLaugh[randomSFX].Volume = 0.25f;
                 sfxLaugh[randomSFX].Play();
             }
-            if (sfx == 3)
+            if (sfx >= 3)
             {
                 int randomSFX = GameHelper.Random.Next(2);
                 sfxBoo[randomSFX].Volume = 0.25f;
