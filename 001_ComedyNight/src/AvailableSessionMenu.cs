@@ -141,6 +141,7 @@ namespace Comedy_Night
                             if (!Guide.IsTrialMode)
                             {
                                 refreshSession.Activate(GameHelper.ControllingPlayer.Value);
+                                isEnabled = false;
                                 // The search starts when X is pressed, not when the refresh click
                                 // ends.
                                 Main.Live.SearchForSession();

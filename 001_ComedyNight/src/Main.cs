@@ -261,7 +261,7 @@ namespace Comedy_Night
 
         void NetworkSession_InviteAccepted(object sender, InviteAcceptedEventArgs e)
         {
-            // Invites wait until a player has passed the title checks.
+            // An invite is taken only once a player has passed the title checks.
             if (GameHelper.ControllingPlayer.HasValue)
                 Live.AcceptInvite(e);
         }
