@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Comedy_Night;
 using Comedy_Night.Avatars;
 using CustomAvatarAnimation;
@@ -11,6 +10,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
 using Xunit;
+using static ComedyNight.Tests.GameFixture;
 
 namespace ComedyNight.Tests
 {
@@ -23,11 +23,6 @@ namespace ComedyNight.Tests
         public AvatarTests(GameFixture fixture)
         {
             this.fixture = fixture;
-        }
-
-        static T Field<T>(object avatar, string name)
-        {
-            return (T)avatar.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(avatar);
         }
 
         static AvatarDescription Description(object avatar) => Field<AvatarDescription>(avatar, "avatarDescription");

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using Microsoft.Xna.Framework.Audio;
 using Comedy_Night;
 using Xunit;
@@ -41,7 +40,7 @@ namespace ComedyNight.Tests
         [Fact]
         public void MusicCuePlaysInTheMusicCategory()
         {
-            SoundBank soundBank = (SoundBank)typeof(Main).GetField("soundBank", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game.Game);
+            SoundBank soundBank = GameFixture.Field<SoundBank>(game.Game, "soundBank");
             Cue cue = null;
 
             game.Do(() =>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Reflection;
 using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
@@ -114,6 +115,14 @@ namespace ComedyNight.Tests
             Reset();
             Press(Buttons.Start);
             Assert.Equal(Main.GameState.menu, Main.gameState);
+        }
+
+        /// <summary>
+        /// A field of the game's objects that nothing public shows.
+        /// </summary>
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(owner);
         }
 
         public void Dispose()

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Comedy_Night;
 using Comedy_Night.Live;
 using Microsoft.Xna.Framework;
@@ -10,6 +9,7 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Net;
 using Xunit;
+using static ComedyNight.Tests.GameFixture;
 using static Comedy_Night.Live.NetworkState;
 using Anim = Comedy_Night.Avatars.AudienceAvatar.AnimationType;
 
@@ -194,9 +194,6 @@ namespace ComedyNight.Tests
             Assert.Same(gamer, Field<NetworkGamer>(At(place), "NetworkGamer"));
             Assert.Equal(avatar, Field<AvatarDescription>(At(place), "avatarDescription").Description);
         }
-
-        static T Field<T>(object owner, string name) =>
-            (T)owner.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
 
         static bool Shown(string text) => Field<IEnumerable>(Main.LiveDisplayMessage, "messages").Cast<object>().Any(m => Field<string>(m, "Text") == text);
 

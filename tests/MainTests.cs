@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Comedy_Night;
 using Comedy_Night.Avatars;
 using Comedy_Night.Live;
@@ -13,6 +12,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
 using Xunit;
+using static ComedyNight.Tests.GameFixture;
 
 namespace ComedyNight.Tests
 {
@@ -43,14 +43,9 @@ namespace ComedyNight.Tests
             Console.SetOut(oldConsole);
         }
 
-        static T Get<T>(object owner, string field)
-        {
-            return (T)owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(owner);
-        }
-
         T Part<T>(string field)
         {
-            return Get<T>(game.Game, field);
+            return Field<T>(game.Game, field);
         }
 
         Gameplay Club
@@ -60,17 +55,17 @@ namespace ComedyNight.Tests
 
         static string BoxTitle()
         {
-            return Get<System.Collections.IList>(Main.MessageBoxManager, "messageBoxes").Cast<FENVOLOR.MessageBoxes.MessageBox>().Select(box => box.Title).FirstOrDefault();
+            return Field<System.Collections.IList>(Main.MessageBoxManager, "messageBoxes").Cast<FENVOLOR.MessageBoxes.MessageBox>().Select(box => box.Title).FirstOrDefault();
         }
 
         bool Playing(string sounds)
         {
-            return Get<SoundEffectInstance[]>(Club, sounds).Any(sound => sound.State == SoundState.Playing);
+            return Field<SoundEffectInstance[]>(Club, sounds).Any(sound => sound.State == SoundState.Playing);
         }
 
         static AudienceAvatar.AnimationType Animation(AudienceAvatar seat)
         {
-            return Get<AudienceAvatar.AnimationType>(seat, "currentType");
+            return Field<AudienceAvatar.AnimationType>(seat, "currentType");
         }
 
         /// <summary>
@@ -283,7 +278,7 @@ namespace ComedyNight.Tests
             NetworkSession other = Other("Other", false);
             Received(other);
             AudienceAvatar seat = Main.Live.players[0];
-            AudienceInGameMenu bar = Get<AudienceInGameMenu>(Club, "audienceMenu");
+            AudienceInGameMenu bar = Field<AudienceInGameMenu>(Club, "audienceMenu");
             Assert.True(game.RunUntil(() => !Playing("sfxLaugh") && !Playing("sfxBoo")));
 
             game.Press(Buttons.A);
@@ -309,7 +304,7 @@ namespace ComedyNight.Tests
         {
             InClub(true);
             NetworkSession other = Other("Other", false);
-            PerformerInGameMenu bar = Get<PerformerInGameMenu>(Club, "performerInGameMenu");
+            PerformerInGameMenu bar = Field<PerformerInGameMenu>(Club, "performerInGameMenu");
             bool chat = bar.isChatEnabled;
             game.Press(Buttons.Y);
             Assert.Equal(!chat, bar.isChatEnabled);
@@ -324,7 +319,7 @@ namespace ComedyNight.Tests
                 game.Pad.SetAxisValue(VirtualPad.LeftY, -1f);
             });
             game.Frames(20);
-            AvatarExpression face = Get<AvatarExpression>(Main.Live.leftAvatar, "customExpression");
+            AvatarExpression face = Field<AvatarExpression>(Main.Live.leftAvatar, "customExpression");
             Assert.Equal(AvatarEye.LookLeft, face.LeftEye);
             Assert.Equal(AvatarMouth.Angry, face.Mouth);
             Assert.Equal(AvatarEyebrow.Angry, face.LeftEyebrow);
@@ -362,16 +357,16 @@ namespace ComedyNight.Tests
             Assert.Equal(Main.GameState.games, Main.gameState);
 
             object games = Part<object>("gamesMenu");
-            for (int i = 0; i < 6 && Get<int>(games, "selectedIndex") != 5; i++)
+            for (int i = 0; i < 6 && Field<int>(games, "selectedIndex") != 5; i++)
             {
-                int before = Get<int>(games, "selectedIndex");
+                int before = Field<int>(games, "selectedIndex");
                 game.Press(Buttons.A);
-                Assert.Equal(before + 1, Get<int>(games, "selectedIndex"));
+                Assert.Equal(before + 1, Field<int>(games, "selectedIndex"));
             }
             game.Press(Buttons.A);
-            Assert.Equal(0, Get<int>(games, "selectedIndex"));
+            Assert.Equal(0, Field<int>(games, "selectedIndex"));
             game.Press(Buttons.X);
-            Assert.Equal(5, Get<int>(games, "selectedIndex"));
+            Assert.Equal(5, Field<int>(games, "selectedIndex"));
 
             game.Press(Buttons.B);
             Assert.True(game.RunUntil(() => Main.gameState == Main.GameState.menu));
@@ -417,8 +412,8 @@ namespace ComedyNight.Tests
             game.Do(() => fan.Dispose());
             game.Frames(2);
 
-            System.Collections.IList messages = Get<System.Collections.IList>(Main.LiveDisplayMessage, "messages");
-            string[] shown = messages.Cast<object>().Select(message => Get<string>(message, "Text")).ToArray();
+            System.Collections.IList messages = Field<System.Collections.IList>(Main.LiveDisplayMessage, "messages");
+            string[] shown = messages.Cast<object>().Select(message => Field<string>(message, "Text")).ToArray();
             Assert.Contains("Fan has joined the audience", shown);
             Assert.Contains("Comic has taken the stage", shown);
             Assert.Contains("Fan has left", shown);
