@@ -77,10 +77,10 @@ namespace Comedy_Night
 
         protected override void Initialize()
         {
-            Globals.ScreenSize = new Rectangle(0, 0, 1280, 720);
+            Globals.ScreenSize = GraphicsDevice.Viewport.Bounds;
 
             // The club is seen from where the camera tour starts until gameplay starts the tour.
-            Camera.SetLens(MathHelper.PiOver4, 1280f / 720f, 0.01f, 100f);
+            Camera.SetLens(MathHelper.PiOver4, GraphicsDevice.Viewport.AspectRatio, 0.01f, 100f);
             Camera.Animation.Clear();
             Camera.Place(new Vector3(-0.268701f, 0.895653f, 5.148787f), new Vector3(0.001702939f, 0.1121925f, 0.9936851f), new Vector3(0f, -1f, 0f));
 
