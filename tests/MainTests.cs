@@ -373,6 +373,35 @@ namespace ComedyNight.Tests
             Assert.True(Part<Menu>("mainMenu").isEnabled);
         }
 
+        // Issue 12: the menus and the performer own the sticks; the camera moves only by its tour.
+        [Fact]
+        public void TheStickMovesTheMenuSelectionAndNotTheCamera()
+        {
+            game.ToMenu();
+            // The camera as the game starts, before any tour.
+            game.Do(() => Main.Camera.Animation = new AnimationStudio());
+            game.Frames(1);
+            Vector3 camera = Main.Camera.Position;
+
+            game.Do(() => game.Pad.SetAxisValue(VirtualPad.LeftY, -1f));
+            game.Frames(10);
+            game.Do(() => game.Pad.SetAxisValue(VirtualPad.LeftY, 0f));
+            game.Frames(1);
+
+            Assert.Equal(1, Part<Menu>("mainMenu").SelectedIndex);
+            Assert.Equal(camera, Main.Camera.Position);
+        }
+
+        // Issue 12: no song is queued here, so LB and RB have nothing to move to.
+        [Fact]
+        public void ShoulderButtonsWithNoSongQueuedLeaveTheClubRunning()
+        {
+            InClub(false);
+            game.Press(Buttons.LeftShoulder);
+            game.Press(Buttons.RightShoulder);
+            Assert.Equal(Main.GameState.gameplay, Main.gameState);
+        }
+
         [Fact]
         public void SigningOutReturnsToTheTitleAndAnAcceptedInviteJoins()
         {

@@ -399,7 +399,7 @@ namespace Comedy_Night
             menu.Update(gameTime);
 
             
-            if (GameHelper.ControllingPlayer != null)
+            if (GameHelper.ControllingPlayer != null && MediaPlayer.Queue.ActiveSong != null)
             {
                 if (InputState.IsNewButtonPress(Buttons.LeftShoulder, GameHelper.ControllingPlayer.Value))
                 {

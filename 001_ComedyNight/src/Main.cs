@@ -64,6 +64,7 @@ namespace Comedy_Night
             Content.RootDirectory = "Content";
 
             Camera = new Camera();
+            Camera.isStatic = true;
             MessageBoxManager = new MessageBoxManager();
             Live = new LIVE(NetworkSessionType.PlayerMatch);
             myAvatar = new BasicAvatar();
