@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Comedy_Night;
+using FENVOLOR.SoundEngine;
 using Xunit;
 
 namespace ComedyNight.Tests
@@ -56,6 +58,26 @@ namespace ComedyNight.Tests
             game.Frames(2);
             Assert.True(cue.IsStopped);
             Assert.Equal("Music", Main.musicCategory.Name);
+        }
+
+        // Issue 12: the settings carry XACT's standard variables, which a cue's Apply3D sets.
+        [Fact]
+        public void MusicCuePositionedThroughFenvolorPlays()
+        {
+            SoundBank soundBank = GameFixture.Field<SoundBank>(game.Game, "soundBank");
+            Cue cue = null;
+
+            game.Do(() =>
+            {
+                cue = soundBank.GetCue("Music");
+                SFX.UpdateSoundPosition(cue, new Vector3(3f, 0f, -4f), Vector3.Zero, Vector3.Forward, Vector3.Up);
+                cue.Play();
+            });
+            game.Frames(2);
+            Assert.True(cue.IsPlaying);
+            Assert.Equal(5f, cue.GetVariable("Distance"));
+
+            game.Do(() => cue.Stop(AudioStopOptions.Immediate));
         }
     }
 }

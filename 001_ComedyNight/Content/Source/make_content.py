@@ -201,16 +201,22 @@ for name, secs, axis, amp, swings in [('IdleSitting', 4, 'z', .05, 1), ('Idle1',
     body = st(name) + P('q', length) + P('i', len(keys)) + b''.join(keys) + P('i', 1) + P('q5i', 0, 0, 0, 0, 0, 0)
     xnb('Avatars/' + name, ['CustomAvatarAnimation.CustomAvatarAnimationDataReader, ComedyNight'], s7(1) + body)
 
-# XACT (read by Main from Content/Audio): categories Global, Default, Music; a bank "Music" with one
-# second of silent 16-bit mono PCM; cue "Music": one clip whose play-wave event loops for ever.
+# XACT (read by Main from Content/Audio): categories Global, Default, Music; XACT's standard
+# variables (flags: 1 public, 2 read-only, 4 per cue instance, 8 reserved; initial, min, max);
+# a bank "Music" with one second of silent 16-bit mono PCM; cue "Music": one clip whose play-wave
+# event loops for ever.
 CATS = ['Global', 'Default', 'Music']
+VARS = [('SpeedOfSound', 9, 343.5, 0, 1e6), ('Distance', 13, 0, 0, 1e6), ('DopplerPitchScalar', 13, 1, 0, 4),
+        ('OrientationAngle', 13, 0, -180, 180), ('NumCueInstances', 15, 0, 0, 1024),
+        ('AttackTime', 13, 0, 0, 80000), ('ReleaseTime', 13, 0, 0, 80000)]
 names = b''.join(c.encode() + b'\0' for c in CATS)
+variables = b''.join(P('B3f', *v[1:]) for v in VARS)
 end = 77 + 10 * len(CATS) + len(names)
-xgs = b'XGSF' + P('3H2IB7H', 0, 42, 0, 0, 0, 3, len(CATS), 0, 0, 0, 0, 0, 0)
-xgs += P('11I', 77, end, 0, 0, 0, 0, 77 + 10 * len(CATS), end, 0, 0, 0)
+xgs = b'XGSF' + P('3H2IB7H', 0, 42, 0, 0, 0, 3, len(CATS), len(VARS), 0, 0, 0, 0, 0)
+xgs += P('11I', 77, end, 0, 0, 0, 0, 77 + 10 * len(CATS), end + len(variables), 0, 0, 0)
 for i, c in enumerate(CATS):  # max instances, fade in/out ms, flags, parent, volume 0 dB, visibility
     xgs += P('B2HBHBB', 255, 0, 0, 0, 0xFFFF if i == 0 else 0, 0xB4, 3 if c == 'Music' else 2)
-write('Audio/ComedyNight.xgs', xgs + names)
+write('Audio/ComedyNight.xgs', xgs + names + variables + b''.join(v[0].encode() + b'\0' for v in VARS))
 
 rate = 22050
 wave = bytes(2 * rate)
