@@ -135,6 +135,17 @@ namespace ComedyNight.Tests
             Assert.Equal(0.2f, down[3]);
         }
 
+        // Issue 12: the volume starts at the start volume, so a fade to 0 runs.
+        [Fact]
+        public void SoundEffectVolumeControl_FadesFromItsStartVolumeToZero()
+        {
+            SoundEffectVolumeControl control = new SoundEffectVolumeControl(1f);
+
+            float third = control.Volume(Step(0.5 / 3), 0.5f, 0f);
+            Assert.True(third > 0f && third < 1f, "a third of the way: " + third);
+            Assert.Equal(0f, control.Volume(Step(0.5), 0.5f, 0f));
+        }
+
         [Fact]
         public void BillboardVertex_DeclaresA40ByteVertexMatchingItsFields()
         {

@@ -89,6 +89,7 @@ namespace FENVOLOR.SoundEngine
         public SoundEffectVolumeControl(float startVolume)
         {
             this.startVolume = startVolume;
+            currentVolume = startVolume;
         }
 
         public float Volume(GameTime gameTime,float fadeTime, float targetVolume)
