@@ -116,6 +116,28 @@ namespace ComedyNight.Tests
             Assert.Equal(blend.Length, blend.CurrentPosition);
         }
 
+        // The camera tour's keyframes: a Curve needs an animation after it, and reverse looping turns back at the end.
+        [Fact]
+        public void AnimationStudioSkipsATrailingCurveAndPlaysTheLastAnimationBackwards()
+        {
+            Vector3 position = Vector3.Zero, rotation = Vector3.Zero;
+            AnimationStudio studio = new AnimationStudio();
+            studio.Add(1, AnimCurve.Lerp, Vector3.Zero, Vector3.UnitX, Vector3.Zero, Vector3.Zero);
+            studio.Add(1, AnimCurve.Curve, 2 * Vector3.UnitX, Vector3.Zero);
+            studio.Update(new GameTime(TimeSpan.Zero, S(1.1)), ref position, ref rotation);
+            Assert.False(studio.isEnabled);
+
+            studio = new AnimationStudio();
+            studio.Add(1, AnimCurve.Lerp, Vector3.Zero, Vector3.UnitX, Vector3.Zero, Vector3.Zero);
+            studio.Add(1, AnimCurve.Lerp, 2 * Vector3.UnitX, Vector3.Zero);
+            studio.isLooping = true;
+            studio.isReverseLooping = true;
+            foreach (double step in new[] { 1.1, 0.5, 0.6, 0.25 })
+                studio.Update(new GameTime(TimeSpan.Zero, S(step)), ref position, ref rotation);
+            Assert.Equal(1, studio.iAnim);
+            Assert.Equal(1.85f, position.X, 4);
+        }
+
         static Color Texel(Texture2D texture, int x = 0, int y = 0)
         {
             Color[] texel = new Color[1];

@@ -312,7 +312,7 @@ namespace Comedy_Night
                 // finished.
                 int inLoopBreak = this.animations.Count - 1;
 
-                if (this.animations.Count < this.iAnim)
+                if (this.iAnim < this.animations.Count)
                 {
                     if (this.animations[this.iAnim].AnimCurve == AnimCurve.Curve)
                     {
@@ -329,6 +329,7 @@ namespace Comedy_Night
                         // instead of wrapping to the start.
                         this.loopForward = !this.loopForward;
                         this.iAnim--;
+                        return;
                     }
                     else
                     {
