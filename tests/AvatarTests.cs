@@ -65,6 +65,20 @@ namespace ComedyNight.Tests
         }
 
         [Fact]
+        public void AClearedAvatarSkipsItsFrames()
+        {
+            fixture.Do(() =>
+            {
+                BasicAvatar avatar = new BasicAvatar();
+                avatar.LoadContent(fixture.Game);
+                avatar.ClearAvatar();
+                GameTime frame = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(0.2));
+                avatar.Update(frame);
+                avatar.Draw(frame, null);
+            });
+        }
+
+        [Fact]
         public void TheTitleFetchesThePlayersOwnAvatarWhenStartPasses()
         {
             foreach (bool trial in new[] { true, false })

@@ -51,6 +51,7 @@ namespace Comedy_Night.Avatars
         }
         public void LoadRandomAvatar()
         {
+            ClearAvatar();
             avatarDescription = AvatarDescription.CreateRandom();
             avatarRenderer = new AvatarRenderer(avatarDescription, true);
             avatarAnimation = new AvatarAnimation(AvatarAnimationPreset.MaleIdleShiftWeight);
@@ -58,7 +59,7 @@ namespace Comedy_Night.Avatars
         public void Update(GameTime gameTime)
         {
             if (isEnabled == false) return;
-            if (avatarAnimation == null) return;
+            if (avatarAnimation == null || avatarRenderer == null) return;
 
             avatarRenderer.World = Matrix.CreateFromYawPitchRoll(Rotation.Y, 0, 0) * Matrix.CreateTranslation(Position);
             avatarRenderer.Projection = Main.Camera.ProjectionMatrix;
@@ -73,7 +74,7 @@ namespace Comedy_Night.Avatars
         public void Draw(GameTime gameTime, SpriteBatch spriteBatch)
         {
             if (isEnabled == false) return;
-            if (avatarAnimation == null) return;
+            if (avatarAnimation == null || avatarRenderer == null) return;
 
             avatarRenderer.Draw(avatarAnimation.BoneTransforms, customExpression);
 
@@ -135,6 +136,7 @@ namespace Comedy_Night.Avatars
                 avatarDescription = description;
                 if (avatarDescription.IsValid)
                 {
+                    ClearAvatar();
                     avatarRenderer = new AvatarRenderer(avatarDescription, true);
                 }
                 else
