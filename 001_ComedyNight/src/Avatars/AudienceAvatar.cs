@@ -168,7 +168,7 @@ namespace Comedy_Night.Avatars
 
         /// <summary>
         /// Runs as an async callback. An invalid description, for example one from a gamer with no
-        /// avatar, falls back to a random one. The previous renderer is not disposed here.
+        /// avatar, falls back to a random one. The previous renderer is disposed before it is replaced.
         /// </summary>
         void LoadAvatarDescription(IAsyncResult result)
         {
@@ -182,6 +182,8 @@ namespace Comedy_Night.Avatars
                 avatarDescription = AvatarDescription.CreateRandom();
             }
 
+            if (avatarRenderer != null)
+                avatarRenderer.Dispose();
             avatarRenderer = new AvatarRenderer(avatarDescription, true);
         }
 

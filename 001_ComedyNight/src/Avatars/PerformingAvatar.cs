@@ -371,6 +371,8 @@ namespace Comedy_Night.Avatars
                 // to a random one.
                 if (avatarDescription.IsValid)
                 {
+                    if (avatarRenderer != null)
+                        avatarRenderer.Dispose();
                     avatarRenderer = new AvatarRenderer(avatarDescription, true);
                 }
                 else
@@ -382,6 +384,8 @@ namespace Comedy_Night.Avatars
 
         public void LoadRandomAvatar()
         {
+            if (avatarRenderer != null)
+                avatarRenderer.Dispose();
             avatarDescription = AvatarDescription.CreateRandom();
             avatarRenderer = new AvatarRenderer(avatarDescription, true);
         }
