@@ -72,6 +72,9 @@ namespace Comedy_Night.Components
         {
             float position;
 
+            if (parameters != null && parameters.Length > 0)
+                message = string.Format(message, parameters);
+
             // A new message starts one row below the last one and slides up in Update as older
             // ones expire.
             lock (syncObject)
@@ -88,6 +91,9 @@ namespace Comedy_Night.Components
         public void ShowMessage(string message, Color color, params object[] parameters)
         {
             float position;
+
+            if (parameters != null && parameters.Length > 0)
+                message = string.Format(message, parameters);
 
             lock (syncObject)
             {
