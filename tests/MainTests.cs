@@ -9,6 +9,7 @@ using FENVOLOR.Helpers;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
 using Xunit;
@@ -362,6 +363,8 @@ namespace ComedyNight.Tests
                 int before = Field<int>(games, "selectedIndex");
                 game.Press(Buttons.A);
                 Assert.Equal(before + 1, Field<int>(games, "selectedIndex"));
+                // Each title's scan code beside its picture.
+                Assert.StartsWith(Path.GetFileName(Field<Texture2D[]>(games, "games")[before + 1].Name), Path.GetFileName(Field<Texture2D[]>(games, "qrCodes")[before + 1].Name));
             }
             game.Press(Buttons.A);
             Assert.Equal(0, Field<int>(games, "selectedIndex"));
@@ -438,7 +441,13 @@ namespace ComedyNight.Tests
                 }
             });
             game.Frames(2);
-            game.Do(() => fan.Dispose());
+            game.Do(() =>
+            {
+                fan.Dispose();
+                Main.LiveDisplayMessage.ShowMessage("{0} is up next", "Comic");
+                Main.LiveDisplayMessage.ShowMessage("{0} stars", Color.Yellow, 5);
+                Main.LiveDisplayMessage.ShowMessage("playing: {Live}", Color.White, null);
+            });
             game.Frames(2);
 
             System.Collections.IList messages = Field<System.Collections.IList>(Main.LiveDisplayMessage, "messages");
@@ -446,6 +455,9 @@ namespace ComedyNight.Tests
             Assert.Contains("Fan has joined the audience", shown);
             Assert.Contains("Comic has taken the stage", shown);
             Assert.Contains("Fan has left", shown);
+            Assert.Contains("Comic is up next", shown);
+            Assert.Contains("5 stars", shown);
+            Assert.Contains("playing: {Live}", shown);
             Assert.True(game.RunUntil(() => messages.Count == 0, 330));
         }
     }

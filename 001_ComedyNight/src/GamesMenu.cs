@@ -42,9 +42,9 @@ namespace Comedy_Night
             games[5] = game.Content.Load<Texture2D>("Menu/Games/PelraTra");
 
             qrCodes[0] = game.Content.Load<Texture2D>("QRCodes/myFishtank");
-            qrCodes[1] = game.Content.Load<Texture2D>("QRCodes/AvatarCannon");
-            qrCodes[2] = game.Content.Load<Texture2D>("QRCodes/MonsterTalk");
-            qrCodes[3] = game.Content.Load<Texture2D>("QRCodes/AvatarRockets");
+            qrCodes[1] = game.Content.Load<Texture2D>("QRCodes/Fireplace");
+            qrCodes[2] = game.Content.Load<Texture2D>("QRCodes/myChristmas");
+            qrCodes[3] = game.Content.Load<Texture2D>("QRCodes/Onslaught 2");
             qrCodes[4] = game.Content.Load<Texture2D>("QRCodes/AvatarDeathmatch");
             qrCodes[5] = game.Content.Load<Texture2D>("QRCodes/PelraTraStudio");
 		}

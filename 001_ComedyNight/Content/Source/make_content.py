@@ -58,7 +58,7 @@ for name, w, h, c in [
     texture(name, w, h, c)
 for i, g in enumerate(['myFishtank', 'Fireplace', 'myChristmas', 'Onslaught 2', 'AvatarDeathmatch', 'PelraTra']):
     texture('Menu/Games/' + g, 400, 225, (40 + 30 * i, 80, 200 - 25 * i, 255))
-for q in ['myFishtank', 'AvatarCannon', 'MonsterTalk', 'AvatarRockets', 'AvatarDeathmatch', 'PelraTraStudio']:
+for q in ['myFishtank', 'Fireplace', 'myChristmas', 'Onslaught 2', 'AvatarDeathmatch', 'PelraTraStudio']:
     texture('QRCodes/' + q, 256, 256, W)
 
 
