@@ -135,7 +135,7 @@ namespace Comedy_Night.Live
                             Main.MessageBoxManager.AddMessageBox(new FENVOLOR.MessageBoxes.MessageBox("session full", "sorry, this session is already full"));
                             SessionFull(this);
                             LeaveSession();
-                            break;
+                            return;
                         case NetworkState.sendFaceAnimation:
                             bool lookLeft = packetReader.ReadBoolean();
                             bool lookRight = packetReader.ReadBoolean();
@@ -490,6 +490,7 @@ namespace Comedy_Night.Live
                         foreach (LocalNetworkGamer gamer in NetworkSession.LocalGamers)
                         {
                             ReadIncomingPackets(gamer); 
+                            if (NetworkSession == null) break;
                         }
                     }
                 }
@@ -712,7 +713,7 @@ namespace Comedy_Night.Live
                 t.OperationCompleted += new EventHandler<FENVOLOR.Live.OperationCompletedEventArgs>(JoinSessionInvite_OperationCompleted);
                 threads.Add(t);
             }
-            catch (Exception) { }
+            catch (Exception er) { JoinSessionEvent(this, false, er.Message); }
         }
 
         void JoinSessionInvite_OperationCompleted(object sender, FENVOLOR.Live.OperationCompletedEventArgs e)

@@ -1,4 +1,5 @@
 // Stand-in for Xbox LIVE networking: XNA's Microsoft.Xna.Framework.Net.NetworkGamer and LocalNetworkGamer.
+using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework.GamerServices;
 
@@ -55,9 +56,17 @@ namespace Microsoft.Xna.Framework.Net
 
         internal NetworkSession Session { get; }
 
+        /// <summary>
+        /// As in XNA, a gamer of a disposed session is disposed with it and throws.
+        /// </summary>
         public bool IsDataAvailable
         {
-            get { return Inbox.Count > 0; }
+            get
+            {
+                if (Session.disposed)
+                    throw new ObjectDisposedException(Gamertag);
+                return Inbox.Count > 0;
+            }
         }
 
         /// <summary>

@@ -48,7 +48,7 @@ namespace Microsoft.Xna.Framework.Net
         // This view's object for each gamer of the session, by that gamer's own object.
         readonly Dictionary<LocalNetworkGamer, NetworkGamer> views = new Dictionary<LocalNetworkGamer, NetworkGamer>();
         readonly List<Action> pending = new List<Action>();
-        bool disposed;
+        internal bool disposed;
 
         NetworkSession(Shared session, IEnumerable<SignedInGamer> profiles)
         {
