@@ -144,6 +144,10 @@ namespace ComedyNight.Tests
             float third = control.Volume(Step(0.5 / 3), 0.5f, 0f);
             Assert.True(third > 0f && third < 1f, "a third of the way: " + third);
             Assert.Equal(0f, control.Volume(Step(0.5), 0.5f, 0f));
+
+            // No fade time: the target at once.
+            Assert.Equal(0.5f, control.Volume(Step(0.5), 0f, 0.5f));
+            Assert.Equal(0f, new SoundEffectVolumeControl(1f).Volume(Step(0.5), 0f, 0f));
         }
 
         [Fact]

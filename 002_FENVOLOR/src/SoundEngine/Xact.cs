@@ -108,7 +108,7 @@ namespace FENVOLOR.SoundEngine
                 }
 
 
-                currentVolume = MathHelper.Lerp(startVolume, targetVolume, (elapsedTime / fadeTime));
+                currentVolume = MathHelper.Lerp(startVolume, targetVolume, fadeTime > 0 ? (elapsedTime / fadeTime) : 1);
 
                 if (elapsedTime == targetVolume)
                 {
