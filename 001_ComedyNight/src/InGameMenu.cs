@@ -265,7 +265,7 @@ namespace Comedy_Night
             {
                 for (int i = MaxUsers; i < 11; i++)
                 {
-                    spriteBatch.DrawString(font, "EMPTY", this.Position + new Vector2(25, 85 + MaxUsers + (i * 35)), Color.White * 0.5f);
+                    spriteBatch.DrawString(font, "EMPTY", this.Position + new Vector2(25, 85 + (i * 35)), Color.White * 0.5f);
                 }
 
             }
