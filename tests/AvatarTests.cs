@@ -14,7 +14,7 @@ using static ComedyNight.Tests.GameFixture;
 
 namespace ComedyNight.Tests
 {
-    // Issue 5: the avatars on the avatar stand-in; those reading Main run inside the game.
+    // The avatars on the avatar stand-in; those reading Main run inside the game.
     [Collection("Game")]
     public class AvatarTests
     {

@@ -60,7 +60,7 @@ namespace ComedyNight.Tests
             Assert.Equal("Music", Main.musicCategory.Name);
         }
 
-        // Issue 12: the settings carry XACT's standard variables, which a cue's Apply3D sets.
+        // The settings carry XACT's standard variables, which a cue's Apply3D sets.
         [Fact]
         public void MusicCuePositionedThroughFenvolorPlays()
         {

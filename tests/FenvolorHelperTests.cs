@@ -135,7 +135,7 @@ namespace ComedyNight.Tests
             Assert.Equal(0.2f, down[3]);
         }
 
-        // Issue 12: the volume starts at the start volume, so a fade to 0 runs.
+        // The volume starts at the start volume, so a fade to 0 runs.
         [Fact]
         public void SoundEffectVolumeControl_FadesFromItsStartVolumeToZero()
         {

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace ComedyNight.Tests
 {
-    // Issue 7: keyframe avatar animations, their blending, BasicModel with the light map.
+    // Keyframe avatar animations, their blending, BasicModel with the light map.
     [Collection("Game")]
     public class GameClassesTests
     {

@@ -16,7 +16,7 @@ using Anim = Comedy_Night.Avatars.AudienceAvatar.AnimationType;
 namespace ComedyNight.Tests
 {
     /// <summary>
-    /// Issue 4: LIVE in the running game, with the other consoles played by the Net stand-in
+    /// LIVE in the running game, with the other consoles played by the Net stand-in
     /// (views from profiles not signed in here, writing LIVE's own packets).
     /// </summary>
     [Collection("Game")]

@@ -17,7 +17,7 @@ using static ComedyNight.Tests.GameFixture;
 
 namespace ComedyNight.Tests
 {
-    // Issue 9: the game as Main runs it, its screens and what joins them, driven by the virtual pad.
+    // The game as Main runs it, its screens and what joins them, driven by the virtual pad.
     [Collection("Game")]
     public class MainTests : IDisposable
     {
@@ -376,7 +376,7 @@ namespace ComedyNight.Tests
             Assert.True(Part<Menu>("mainMenu").isEnabled);
         }
 
-        // Issue 12: the menus and the performer own the sticks; the camera moves only by its tour.
+        // The menus and the performer own the sticks; the camera moves only by its tour.
         [Fact]
         public void TheStickMovesTheMenuSelectionAndNotTheCamera()
         {
@@ -395,7 +395,7 @@ namespace ComedyNight.Tests
             Assert.Equal(camera, Main.Camera.Position);
         }
 
-        // Issue 12: no song is queued here, so LB and RB have nothing to move to.
+        // No song is queued here, so LB and RB have nothing to move to.
         [Fact]
         public void ShoulderButtonsWithNoSongQueuedLeaveTheClubRunning()
         {
