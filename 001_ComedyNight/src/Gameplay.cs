@@ -23,8 +23,7 @@ namespace Comedy_Night
             Main.myAvatar.Rotation.Y = MathHelper.ToRadians(180);
             Main.myAvatar.Position = new Vector3(-0.7658176f, 0, -0.6700881f);
 
-            SoundEffect sfx1 = content.Load<SoundEffect>("SFX/VoiceTrial1");
-            sfxTrial1 = sfx1.CreateInstance();
+            sfxTrial1 = content.Load<SoundEffect>("SFX/VoiceTrial1").CreateInstance();
 
             Effect DualTexture = content.Load<Effect>("Effects/DualTexture");
 
@@ -67,17 +66,12 @@ namespace Comedy_Night
 
             MediaPlayer.ActiveSongChanged += new EventHandler<EventArgs>(MediaPlayer_ActiveSongChanged);
 
-            SoundEffect sfx3 = content.Load<SoundEffect>("SFX/Laugh/laugh3");
-            SoundEffect sfx4 = content.Load<SoundEffect>("SFX/Laugh/laugh4");
-            SoundEffect sfx5 = content.Load<SoundEffect>("SFX/Laugh/laugh5");
-            sfxLaugh[0] = sfx3.CreateInstance();
-            sfxLaugh[1] = sfx4.CreateInstance();
-            sfxLaugh[2] = sfx5.CreateInstance();
+            sfxLaugh[0] = content.Load<SoundEffect>("SFX/Laugh/laugh3").CreateInstance();
+            sfxLaugh[1] = content.Load<SoundEffect>("SFX/Laugh/laugh4").CreateInstance();
+            sfxLaugh[2] = content.Load<SoundEffect>("SFX/Laugh/laugh5").CreateInstance();
 
-            SoundEffect sfxb1 = content.Load<SoundEffect>("SFX/Boo/1star");
-            SoundEffect sfxb2 = content.Load<SoundEffect>("SFX/Boo/Boo2");
-            sfxBoo[0] = sfxb1.CreateInstance();
-            sfxBoo[1] = sfxb2.CreateInstance();
+            sfxBoo[0] = content.Load<SoundEffect>("SFX/Boo/1star").CreateInstance();
+            sfxBoo[1] = content.Load<SoundEffect>("SFX/Boo/Boo2").CreateInstance();
 
             Main.Live.PlaySFX += new LIVE.FiredSFX(Live_PlaySFX);
 

@@ -113,7 +113,7 @@ namespace Comedy_Night
             {
                 // Click is raised with no null check, so a handler must be attached before the
                 // menu is enabled.
-                Click((object)this, (int)SelectedIndex, (PlayerIndex)GameHelper.ControllingPlayer);
+                Click(this, SelectedIndex, (PlayerIndex)GameHelper.ControllingPlayer);
                 // The shared input state is updated straight after Click so the same A press is
                 // not seen again by a menu the handler has just enabled.
                 FENVOLOR.Globals.InputState.Update();

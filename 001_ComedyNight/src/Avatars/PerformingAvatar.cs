@@ -117,16 +117,13 @@ namespace Comedy_Night.Avatars
             }
 
             bool playIdle = false;
-            
-            //Ticks
-            TimeSpan elapsedTime = new TimeSpan(gameTime.ElapsedGameTime.Ticks);
 
             UpdateMouth(gameTime);
 
             if (avatarRenderer.State == AvatarRendererState.Ready)
             {
-                blendedLegsAnimation.Update(elapsedTime, playIdle);
-                blendedUpperAnimation.Update(elapsedTime, playIdle);
+                blendedLegsAnimation.Update(gameTime.ElapsedGameTime, playIdle);
+                blendedUpperAnimation.Update(gameTime.ElapsedGameTime, playIdle);
 
                 // Online, the voice chat state replaces isTalking. Offline, whatever value was set
                 // from outside is kept.

@@ -47,7 +47,7 @@ namespace FENVOLOR.Helpers
         static public int AngleBetweenTwoPoints(Vector2 pointA, Vector2 pointB)
         {      
             // This finds the angle between two points and returns it in a 0 to 360 degree format
-            Single angle = (Single)Math.Atan2(Convert.ToDouble(pointB.Y - pointA.Y), Convert.ToDouble(pointB.X - pointA.X));
+            Single angle = (Single)Math.Atan2(pointB.Y - pointA.Y, pointB.X - pointA.X);
             // Atan2 gives -180 to 180 degrees, and the +90 shifts this to -90 to 270. With screen
             // Y pointing down, a point straight above gives 0 and one to the right gives 90.
             // Convert.ToInt16 rounds to the nearest degree.
