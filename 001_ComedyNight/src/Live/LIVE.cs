@@ -351,7 +351,7 @@ namespace Comedy_Night.Live
                                         }
                                     }
 
-                                    if (playernumber > 12)
+                                    if (playernumber > maxGamers)
                                     {
                                         KickPlayer(sender);
                                     }

@@ -36,8 +36,6 @@ namespace FENVOLOR.Helpers
         static public System.Random Random =
             new System.Random((int)DateTime.Now.Ticks);
 
-        const float pi = 3.1415926535897932384626433832795f;
-
         static public float RandomNumberBetween(float min, float max)
         {
             // NextDouble is below 1, so max itself is never returned.
@@ -51,7 +49,7 @@ namespace FENVOLOR.Helpers
             // Atan2 gives -180 to 180 degrees, and the +90 shifts this to -90 to 270. With screen
             // Y pointing down, a point straight above gives 0 and one to the right gives 90.
             // Convert.ToInt16 rounds to the nearest degree.
-            return Convert.ToInt16(angle * (180.0f / pi) + 90);
+            return Convert.ToInt16(angle * (180.0f / MathHelper.Pi) + 90);
         }
 
         static public bool ValidGamerProfileSignIn()
