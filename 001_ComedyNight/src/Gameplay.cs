@@ -312,12 +312,12 @@ namespace Comedy_Night
             
 
         }
-        private void menu_Clicked(object sender, int index, NetworkGamer networkGames, Buttons button)
+        private void menu_Clicked(object sender, int index, NetworkGamer networkGamer, Buttons button)
         {
             switch (button)
             {
                 case Buttons.A:
-                    Guide.ShowGamerCard((PlayerIndex)GameHelper.ControllingPlayer, networkGames);
+                    Guide.ShowGamerCard((PlayerIndex)GameHelper.ControllingPlayer, networkGamer);
                     break;
             }
         }

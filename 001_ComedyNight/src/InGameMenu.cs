@@ -24,7 +24,7 @@ namespace Comedy_Night
         /// The handler receives the selected row index, the gamer on that row, and the button
         /// pressed.
         /// </summary>
-        public delegate void FiredEvent(object sender, int index, NetworkGamer networkGames, Buttons button);
+        public delegate void FiredEvent(object sender, int index, NetworkGamer networkGamer, Buttons button);
         public event FiredEvent Clicked;
 
         #endregion
@@ -54,7 +54,7 @@ namespace Comedy_Night
 
         public int selectedIndex;
         public bool isChanged;
-        int MaxUsers = 0;
+        int userCount = 0;
 
         public bool isPaused = false;
         bool isPlayerSelected = false;
@@ -211,7 +211,7 @@ namespace Comedy_Night
             spriteBatch.Draw(texture, new Rectangle((int)Position.X, (int)Position.Y + 86 + selectedIndex * 35, (int)size.X, 32), new Color(255, 0, 0) * 0.7f);
 
             // The row count and the selection are rebuilt on every draw from the current session.
-            MaxUsers = 0;
+            userCount = 0;
 
             isPlayerSelected = false;
 
@@ -223,47 +223,47 @@ namespace Comedy_Night
                 // stage.
                 if (livePlayer.PlayerId > 2)
                 {
-                    spriteBatch.DrawString(font, gamer.Gamertag, this.Position + new Vector2(25, 85 + (MaxUsers * 35)), Color.White);
+                    spriteBatch.DrawString(font, gamer.Gamertag, this.Position + new Vector2(25, 85 + (userCount * 35)), Color.White);
 
                     // The mute icon takes precedence over the has-voice icon. The talking icon is
                     // drawn over either one in the same spot.
                     if (gamer.IsMutedByLocalUser)
-                        spriteBatch.Draw(chatMute, new Rectangle((int)Position.X + 320, (int)Position.Y + 88 + (MaxUsers * 35), chatAble.Width, chatAble.Height), new Rectangle(0, 0, chatAble.Width, chatAble.Height), Color.White);
+                        spriteBatch.Draw(chatMute, new Rectangle((int)Position.X + 320, (int)Position.Y + 88 + (userCount * 35), chatAble.Width, chatAble.Height), new Rectangle(0, 0, chatAble.Width, chatAble.Height), Color.White);
                     else if (gamer.HasVoice)
-                        spriteBatch.Draw(chatAble, new Rectangle((int)Position.X + 320, (int)Position.Y + 88 + (MaxUsers * 35), chatAble.Width, chatAble.Height), new Rectangle(0, 0, chatAble.Width, chatAble.Height), Color.White);
+                        spriteBatch.Draw(chatAble, new Rectangle((int)Position.X + 320, (int)Position.Y + 88 + (userCount * 35), chatAble.Width, chatAble.Height), new Rectangle(0, 0, chatAble.Width, chatAble.Height), Color.White);
 
                     if (gamer.IsTalking)
-                        spriteBatch.Draw(talking, new Rectangle((int)Position.X + 320, (int)Position.Y + 88 + (MaxUsers * 35), chatAble.Width, chatAble.Height), new Rectangle(0, 0, chatAble.Width, chatAble.Height), Color.White);
+                        spriteBatch.Draw(talking, new Rectangle((int)Position.X + 320, (int)Position.Y + 88 + (userCount * 35), chatAble.Width, chatAble.Height), new Rectangle(0, 0, chatAble.Width, chatAble.Height), Color.White);
                 }
                 else
                 {
-                    spriteBatch.DrawString(font, gamer.Gamertag + " (on stage)", this.Position + new Vector2(25, 85 + (MaxUsers * 35)), Color.White);
+                    spriteBatch.DrawString(font, gamer.Gamertag + " (on stage)", this.Position + new Vector2(25, 85 + (userCount * 35)), Color.White);
 
                     if (gamer.IsMutedByLocalUser)
-                        spriteBatch.Draw(chatMute, new Rectangle((int)Position.X + 320, (int)Position.Y + 88 + (MaxUsers * 35), chatAble.Width, chatAble.Height), new Rectangle(0, 0, chatAble.Width, chatAble.Height), Color.White);
+                        spriteBatch.Draw(chatMute, new Rectangle((int)Position.X + 320, (int)Position.Y + 88 + (userCount * 35), chatAble.Width, chatAble.Height), new Rectangle(0, 0, chatAble.Width, chatAble.Height), Color.White);
                     else if (gamer.HasVoice)
-                        spriteBatch.Draw(chatAble, new Rectangle((int)Position.X + 320, (int)Position.Y + 88 + (MaxUsers * 35), chatAble.Width, chatAble.Height), new Rectangle(0, 0, chatAble.Width, chatAble.Height), Color.White);
+                        spriteBatch.Draw(chatAble, new Rectangle((int)Position.X + 320, (int)Position.Y + 88 + (userCount * 35), chatAble.Width, chatAble.Height), new Rectangle(0, 0, chatAble.Width, chatAble.Height), Color.White);
 
                     if (gamer.IsTalking)
-                        spriteBatch.Draw(talking, new Rectangle((int)Position.X + 320, (int)Position.Y + 88 + (MaxUsers * 35), chatAble.Width, chatAble.Height), new Rectangle(0, 0, chatAble.Width, chatAble.Height), Color.White);
+                        spriteBatch.Draw(talking, new Rectangle((int)Position.X + 320, (int)Position.Y + 88 + (userCount * 35), chatAble.Width, chatAble.Height), new Rectangle(0, 0, chatAble.Width, chatAble.Height), Color.White);
                 }
 
                 // Rows map to gamers in the enumeration order of RemoteGamers, so the selected
                 // gamer can change when the session changes.
-                if (MaxUsers == selectedIndex)
+                if (userCount == selectedIndex)
                 {
                     isPlayerSelected = true;
                     this.selectedGamer = gamer;
                 }
 
-                MaxUsers++;
+                userCount++;
             }
 
 
             // Rows after the last gamer, up to the 11th, are shown as EMPTY.
-            if (MaxUsers < 11)
+            if (userCount < 11)
             {
-                for (int i = MaxUsers; i < 11; i++)
+                for (int i = userCount; i < 11; i++)
                 {
                     spriteBatch.DrawString(font, "EMPTY", this.Position + new Vector2(25, 85 + (i * 35)), Color.White * 0.5f);
                 }

@@ -20,7 +20,7 @@ namespace Comedy_Night.Avatars
 
         public bool CustomEyes = true;
         public bool isTalking;
-        float mouthRandom = 0f;
+        float mouthTimer = 0f;
         public byte[] AvatarDescitpion 
         {
             get 
@@ -148,10 +148,10 @@ namespace Comedy_Night.Avatars
         }
         public void UpdateMouth(GameTime gameTime)
         {
-            mouthRandom += (float)gameTime.ElapsedGameTime.TotalSeconds;
-            if (mouthRandom > 0.15f)
+            mouthTimer += (float)gameTime.ElapsedGameTime.TotalSeconds;
+            if (mouthTimer > 0.15f)
             {
-                mouthRandom = 0;
+                mouthTimer = 0;
                 if (CustomEyes)
                 {
                     int eyeRandomnesss = GameHelper.Random.Next(40);

@@ -38,7 +38,7 @@ namespace Comedy_Night.Avatars
         }
 
         public bool isTalking = false;
-        float mouthRandom = 0;
+        float mouthTimer = 0;
 
         AvatarExpression customExpression = new AvatarExpression();
         public bool CustomEyes = true;
@@ -407,10 +407,10 @@ namespace Comedy_Night.Avatars
         /// </summary>
         public void UpdateMouth(GameTime gameTime)
         {
-            mouthRandom += (float)gameTime.ElapsedGameTime.TotalSeconds;
-            if (mouthRandom > 0.15)
+            mouthTimer += (float)gameTime.ElapsedGameTime.TotalSeconds;
+            if (mouthTimer > 0.15)
             {
-                mouthRandom = 0;
+                mouthTimer = 0;
                 if (CustomEyes)
                 {
                     // A value of 7 out of 40 means each refresh has a 1 in 40 chance of blinking.

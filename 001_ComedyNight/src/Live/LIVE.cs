@@ -275,8 +275,8 @@ namespace Comedy_Night.Live
                             SendNewPlayerPositionToAll(givePlayerId);
                             break;
                         case NetworkState.sendAvatarDescription:
-                            byte[] myAvatarDescription = packetReader.ReadBytes(1021);
-                            remotePlayerData.AvatarDescription = myAvatarDescription;
+                            byte[] remoteAvatarDescription = packetReader.ReadBytes(1021);
+                            remotePlayerData.AvatarDescription = remoteAvatarDescription;
                             bool performing = packetReader.ReadBoolean();
 
                             if (performing)
@@ -309,7 +309,7 @@ namespace Comedy_Night.Live
                                     if (!leftAvatar.isVisible)
                                     {
                                         leftAvatar.isVisible = true;
-                                        leftAvatar.LoadAvatar(myAvatarDescription);
+                                        leftAvatar.LoadAvatar(remoteAvatarDescription);
                                         leftAvatar.NetworkGamer = sender;
 
                                         remotePlayerData.PlayerId = 1;
@@ -318,7 +318,7 @@ namespace Comedy_Night.Live
                                     else if (!rightAvatar.isVisible)
                                     {
                                         rightAvatar.isVisible = true;
-                                        rightAvatar.LoadAvatar(myAvatarDescription);
+                                        rightAvatar.LoadAvatar(remoteAvatarDescription);
                                         rightAvatar.NetworkGamer = sender;
 
                                         remotePlayerData.PlayerId = 2;
@@ -337,7 +337,7 @@ namespace Comedy_Night.Live
                                         if (!player.isVisible)
                                         {
                                             player.isVisible = true;
-                                            player.LoadAvatar(myAvatarDescription);
+                                            player.LoadAvatar(remoteAvatarDescription);
                                             player.NetworkGamer = sender;
                                             player.Position.Y = -0.7054919f - MathHelper.Lerp(0f, 0.045f, player.Height / 1.7f);
 
