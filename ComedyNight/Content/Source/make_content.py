@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-"""Writes the placeholder content of 001_ComedyNight/Content as MonoGame 3.8.3 DesktopGL binaries
+"""Writes the placeholder content of ComedyNight/Content as MonoGame 3.8.3 DesktopGL binaries
 (uncompressed .xnb version 5, MGFX 10 for OpenGL, XACT .xgs/.xwb/.xsb), in the layouts MonoGame's
 own readers parse. Run: python3 make_content.py. The fonts come from MGCB instead: in this folder,
 mgcb /@:Content.mgcb (builds ../Fonts/*.spritefont, DejaVu Sans)."""
